@@ -35,6 +35,7 @@ namespace IDS.Blog2Csv
         private string[] _sourceChannelNames;
         private long[] _sourceChannelOffsets;
         private int _packetSize;
+        private int _frequency;
 
         public MainWindow()
         {
@@ -49,7 +50,7 @@ namespace IDS.Blog2Csv
                     using (var key2 = Registry.CurrentUser.CreateSubKey(@"Software\Classes\.aws"))
                         key2.SetValue(null, "Veltrano.WAVEExport");
                     using (var key2 = Registry.CurrentUser.CreateSubKey(@"Software\Classes\Veltrano.WAVEExport\shell\open\command"))
-                        key2.SetValue("", Assembly.GetExecutingAssembly().Location + " \"%1\"");
+                        key2.SetValue("", "\"" + Assembly.GetExecutingAssembly().Location + "\" \"%1\"");
                     // 0x08000000 is SHCNE_ASSOCCHANGED; the shell is notified only when the key
                     // was newly created.
                     if (keyAdded)
@@ -84,6 +85,7 @@ namespace IDS.Blog2Csv
             DateTime recordTime;
             int frequency;
             GetFileStatsForUI(fileName, out recordTime, out _sourceChannels, out _sourceChannelNames, out _sourceChannelOffsets, out frequency);
+            _frequency = frequency;
             // Bytes per packet: an 8-byte prefix, then per channel one 8-byte sample plus 4 bytes
             // for each further sample. Example: 3 channels with 10 samples gives 8 + (8 + 36) * 3
             // = 140.
@@ -202,7 +204,7 @@ namespace IDS.Blog2Csv
                 var destFile = new StreamWriter(destFileName);
                 long currentSample = 0;
                 var md = App.MainWindowData;
-                var frequency = md.KHz * 1000;
+                var frequency = _frequency;
                 int fileCount = 0;
                 destFile.WriteLine($"Frequency [kHz];{md.TargetSamplerate}");
                 destFile.WriteLine($"Start of Measurement;{md.RecordTime:F}");

@@ -61,8 +61,8 @@ namespace IDS.Blog2Csv
         }
 
         /// <summary>
-        /// Whole kilohertz, so a rate below 1000 Hz shows as 0 here and the export's time filter
-        /// then divides by zero.
+        /// Whole kilohertz, so a rate below 1000 Hz shows as 0 here; the export times samples by
+        /// the file's rate in Hz.
         /// </summary>
         public int KHz
         {
@@ -73,6 +73,7 @@ namespace IDS.Blog2Csv
             set
             {
                 SetProperty(ref _frequency, value);
+                FirePropertyChanged("TargetSamplerate");
             }
         }
 

@@ -26,5 +26,18 @@ namespace IDS.Blog2Csv.Tests
 
             Assert.Equal(new[] { "Samples", "TargetSamplerate", "Samples", "TargetSamplerate" }, changed);
         }
+
+        [Fact]
+        public void SettingKHzNotifiesTargetSamplerate()
+        {
+            var md = new MainWindowData();
+            var changed = new List<string>();
+            md.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
+
+            // A new frequency while the skip factor stays the same.
+            md.KHz = 1000;
+
+            Assert.Equal(new[] { "KHz", "TargetSamplerate" }, changed);
+        }
     }
 }
