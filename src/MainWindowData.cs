@@ -15,7 +15,7 @@ namespace IDS.Blog2Csv
 
         private DateTime _recordTime;
         private string _filename;
-        private int _frequency;
+        private int _kHz;
         private List<string> _axisNames;
 
         private int _start;
@@ -68,11 +68,11 @@ namespace IDS.Blog2Csv
         {
             get
             {
-                return _frequency;
+                return _kHz;
             }
             set
             {
-                SetProperty(ref _frequency, value);
+                SetProperty(ref _kHz, value);
                 FirePropertyChanged("TargetSamplerate");
             }
         }
