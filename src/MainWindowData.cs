@@ -138,7 +138,7 @@ namespace IDS.Blog2Csv
             {
                 // Example: 1000 kHz with every 4th sample gives 250. A skip factor of 0 gives
                 // infinity.
-                return (float)KHz / (float)_targetSamples;
+                return (float)KHz / _targetSamples;
             }
         }
 
