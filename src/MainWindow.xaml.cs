@@ -204,7 +204,6 @@ namespace IDS.Blog2Csv
                 var destFile = new StreamWriter(destFileName);
                 long currentSample = 0;
                 var md = App.MainWindowData;
-                var frequency = _frequency;
                 int fileCount = 0;
                 destFile.WriteLine($"Frequency [kHz];{md.TargetSamplerate}");
                 destFile.WriteLine($"Start of Measurement;{md.RecordTime:F}");
@@ -238,11 +237,11 @@ namespace IDS.Blog2Csv
                     {
                         // Integer division puts each sample in its whole second; End is exclusive.
                         // Samples is counted over the whole file, not from Start.
-                        if (currentSample / frequency >= md.Start
-                            && currentSample / frequency < md.End
+                        if (currentSample / _frequency >= md.Start
+                            && currentSample / _frequency < md.End
                             && currentSample % md.Samples == 0)
                         {
-                            string line = (currentSample / (decimal)frequency).ToString();
+                            string line = (currentSample / (decimal)_frequency).ToString();
                             for (int j = 0; j < channels.Length; j++)
                                 if (channels[j])
                                     line += ";" + (data[j][i] - channelOffsets[j]);
